@@ -21,7 +21,6 @@ using Common.EnumAndConsts;
 
 namespace SymeVel
 {
-    public delegate void DownErrorDo(string apkFullName);
     public class AppDownLoadManager<T>
     {
         private bool m_bNeedDownload = true;

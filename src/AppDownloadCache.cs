@@ -7,6 +7,9 @@ using System.IO;
 using Entity;
 using Common;
 using CalrobexDAL;
+using Logger = Common.Log.Logger;
+using ErrorNoteStruct = Entity.ErrorNoteStruct;
+using DownloadClasses = Common.DownloadClasses;
 
 namespace SymeVel
 {

@@ -1,4 +1,4 @@
-using Entity.DownLoadNote;
+using static Entity.DownLoadNote;
 
 namespace SymeVel
 {

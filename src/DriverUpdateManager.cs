@@ -14,6 +14,7 @@ using Common.DownloadClasses;
 using Common.IO;
 using Common.Enum;
 using Entity;
+using ErrorNoteStruct = Entity.ErrorNoteStruct;
 namespace SymeVel
 {
     /// <summary>

@@ -7,6 +7,8 @@ using Entity;
 using Entity.WelCome;
 using Common.Log;
 using System.IO;
+using Logger = Common.Log.Logger;
+using ErrorNoteStruct = Entity.ErrorNoteStruct;
 
 namespace SymeVel.DownLoad
 {
