@@ -158,6 +158,34 @@ namespace SymeVel.Tests
             return true;
         }
 
+        /// <summary>An HTTP server that answers its one request only when released: a download held half way.</summary>
+        public sealed class GatedServer
+        {
+            public readonly string Url;
+            public readonly ManualResetEvent Requested = new ManualResetEvent(false);
+            public readonly ManualResetEvent Release = new ManualResetEvent(false);
+
+            public GatedServer()
+            {
+                TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                Url = string.Format("http://localhost:{0}/gated.apk", ((IPEndPoint)listener.LocalEndpoint).Port);
+                new Thread(() =>
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        NetworkStream stream = client.GetStream();
+                        stream.Read(new byte[4096], 0, 4096);
+                        Requested.Set();
+                        Release.WaitOne();
+                        byte[] response = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 3\r\nConnection: close\r\n\r\napk");
+                        stream.Write(response, 0, response.Length);
+                    }
+                    listener.Stop();
+                }) { IsBackground = true }.Start();
+            }
+        }
+
         public static object Scalar(string sql)
         {
             using (SqliteConnection connection = new SqliteConnection("Data Source=" + Path.Combine(Application.StartupPath, "CalroBex.db")))
