@@ -283,7 +283,7 @@ namespace SymeVel.DownLoad
                 execList = new List<string>();
                 string fileName = System.IO.Path.GetFileNameWithoutExtension(file);
                 execList.Add(fileName);
-                CommonFun.RunExec(file.ToLower());
+                CommonFun.RunExec(file);
                 return true;
             }
             return false;
