@@ -64,6 +64,8 @@ namespace SymeVel.Tests
             Start("Phone", "serve --port 10328");
         }
 
+        public static Message DeviceChange = Message.Create(IntPtr.Zero, 0x0219, IntPtr.Zero, IntPtr.Zero);
+
         /// <summary>Runs the static constructor.</summary>
         public static void Init()
         {
