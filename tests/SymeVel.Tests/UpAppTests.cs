@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Web;
 using System.Windows.Forms;
 using Common;
@@ -43,9 +44,9 @@ namespace SymeVel.Tests
             Assert.Contains("\"name\":\"Notes\",\"category\":1", upload);
             Assert.Contains("IMEI-A", DayList());
 
-            Env.WaitFor(() => false, 500);
+            Thread.Sleep(500);
             m_Manager.BeginUpAppAnalyse("IMEI-A");
-            Env.WaitFor(() => false, 500);
+            Thread.Sleep(500);
             Assert.Single(Env.Requests().Split('\n').Where(l => l.Contains("IMEI-A")));
         }
 
@@ -59,7 +60,7 @@ namespace SymeVel.Tests
                 m_Manager.BeginUpAppAnalyse("IMEI-B");
                 Assert.Contains("IMEI-B", DayList());
                 Assert.True(Env.WaitFor(() => !DayList().Contains("IMEI-B"), 20000));
-                Env.WaitFor(() => false, 500);
+                Thread.Sleep(500);
             }
             finally
             {
