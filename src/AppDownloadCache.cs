@@ -129,7 +129,10 @@ namespace SymeVel
             {
                 return;
             }
-            this.m_ForepushNotInstallList.Clear();
+            lock (this.m_UpdateForeoushAppDetailLock)
+            {
+                this.m_ForepushNotInstallList.Clear();
+            }
         }
         /// <summary>
         /// 清空正在安装中应用列表
@@ -578,8 +581,9 @@ namespace SymeVel
                             }
                             succ = true;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Logger.LogManager.WriteLog(1709, ErrorNoteStruct.ErrorSource.Client, "SymeVel+DownLoad+AppDownloadCache.cs", string.Format("{0}:{1}", ex.Message, ex.StackTrace));
                         }
                         finally
                         {

@@ -284,6 +284,8 @@ namespace SymeVel
             }
             catch (Exception e)
             {
+                DeleteIMEIPhone(obj.ToString());
+                Common.Log.Logger.LogManager.WriteLog(Entity.ErrorNoteStruct.ErrorSource.Client, "SymeVel+BLLUpAppManager.cs", string.Format("{0}:{1}", e.Message, e.StackTrace));
             }
 
         }
@@ -445,7 +447,10 @@ namespace SymeVel
             }
             string errStr = "";
             BLLAdb adb = BLLAdb.GetInstance();
-            UpList = new List<AppBlackUpList>();
+            if (UpList == null)
+            {
+                UpList = new List<AppBlackUpList>();
+            }
             if (adb.UnInstall(CurrentDeviceDetailInfo.DeviceNumber, pagekeName, out errStr))
             {
                 AppBlackUpList appinfo = new AppBlackUpList();
@@ -477,6 +482,7 @@ namespace SymeVel
                     string responseString = "";
                     string errStr = "";
                     HttpHelper.GetResponse(string.Format("{0}?blackList={1}", Config.GetObj.AppBlackUPListUrl, upApp), ref responseString, ref errStr);
+                    UpList = null;
                 }
             }
             catch
@@ -656,7 +662,7 @@ namespace SymeVel
             {
                 size =info.sd_rom-info.use_sd_rom;
             }
-            return Math.Round((double)size / (double)info.sd_rom,4)*100;
+            return null == info || info.sd_rom <= 0 ? 0 : Math.Round((double)size / (double)info.sd_rom,4)*100;
         }
 
         /// <summary>
@@ -672,6 +678,7 @@ namespace SymeVel
                     string responseString="";
                     string errStr="";
                     HttpHelper.GetResponse(string.Format("{0}?blackList={1}", Config.GetObj.AppBlackUPListUrl, upApp), ref responseString, ref errStr);
+                    UpList = null;
                 }
             }
             catch

@@ -57,12 +57,11 @@ namespace SymeVel
                         m_Write = null;
                     }
 
-                    m_FilePath = newPath;
-
                     if (!Directory.Exists(folderPath))
                         Directory.CreateDirectory(folderPath);
 
                     m_Write = new FileStream(newPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+                    m_FilePath = newPath;
 
                     //必须是文件末尾。
                     m_Write.Seek(0, SeekOrigin.End);

@@ -175,8 +175,10 @@ namespace SymeVel.DownLoad
                     return skin;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogManager.WriteLog(1509, ErrorSource.Client, "SymeVel+DownLoad+BLLPhone.cs",
+                    "Vid:" + vid + "Pid:" + pid + ";" + ex.Message);
             }
             return null;
         }
@@ -192,7 +194,7 @@ namespace SymeVel.DownLoad
         {
             string tmpUrl = Common.Config.GetObj.UrlUnknowCell;
             string tmpCompleteUrl = String.Format("{0}?VendorID={1}&ProductID={2}&Manufacturer={3}&Product={4}",
-                tmpUrl, vid, pid, manufacturer, product);
+                tmpUrl, vid, pid, System.Web.HttpUtility.UrlEncode(manufacturer), System.Web.HttpUtility.UrlEncode(product));
             string responseResult = "";
             string errorMessage = "";
             if (!HttpHelper.GetResponse(tmpCompleteUrl, ref responseResult, ref errorMessage))

@@ -8,6 +8,7 @@ using Common;
 using Communication;
 using Entity;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace SymeVel.Tests
@@ -33,6 +34,23 @@ namespace SymeVel.Tests
             return Env.Requests().Split('\n').Where(l => l.StartsWith(path)).Select(HttpUtility.UrlDecode).ToArray();
         }
 
+        /// <summary>Runs the action with the phone's state changed, then puts the state back.</summary>
+        private static void WithPhone(Action<JObject> change, Action action)
+        {
+            string saved = File.ReadAllText(Env.PhoneState);
+            JObject phone = Env.Phone();
+            change(phone);
+            File.WriteAllText(Env.PhoneState, phone.ToString());
+            try
+            {
+                action();
+            }
+            finally
+            {
+                File.WriteAllText(Env.PhoneState, saved);
+            }
+        }
+
         [Fact]
         public void TheAppListIsUploadedOncePerDayPerImei()
         {
@@ -51,8 +69,15 @@ namespace SymeVel.Tests
         }
 
         [Fact]
-        public void AfterFiveFailedUploadsTheImeiLeavesTheDayList()
+        public void AnImeiWhoseUploadFailsLeavesTheDayList()
         {
+            WithPhone(phone => phone["apps"][0]["size"] = null, () =>
+            {
+                m_Manager.BeginUpAppAnalyse("IMEI-C");
+                Assert.Contains("IMEI-C", DayList());
+                Assert.True(Env.WaitFor(() => !DayList().Contains("IMEI-C")));
+            });
+
             string url = Config.GetObj.UpAppUrl;
             Config.GetObj.UpAppUrl = "http://localhost:" + Env.FreePort() + "/upapp";
             try
@@ -71,30 +96,37 @@ namespace SymeVel.Tests
         [Fact]
         public void BlacklistedScanAppsAreUninstalledAndReported()
         {
-            string apk = Path.Combine(Env.Store, "BL.apk");
-            File.WriteAllText(apk, new string('b', 3000));
             string output;
-            Assert.True(BLLAdb.GetInstance().InstallToPhoneSD(Env.Serial, apk, out output));
+            foreach (string name in new[] { "BL", "BL2" })
+            {
+                string apk = Path.Combine(Env.Store, name + ".apk");
+                File.WriteAllText(apk, new string('b', 3000));
+                Assert.True(BLLAdb.GetInstance().InstallToPhoneSD(Env.Serial, apk, out output));
+            }
             Env.Serve("store/blacklist.json", JsonConvert.SerializeObject(new[]
             {
                 new AppBlackListInfo { appId = "1", packageName = "BL", cardType = (int)EnumAppType.SCANAPP },
+                new AppBlackListInfo { appId = "3", packageName = "BL2", cardType = (int)EnumAppType.SCANAPP },
                 new AppBlackListInfo { appId = "2", packageName = "com.syme.notes", cardType = 2 }
             }));
             Assert.Equal("42", m_Manager.GetUserID());
 
-            CacheAppBlackList clean = m_Manager.GetCleanAppInfos().Single();
+            CacheAppBlackList clean = m_Manager.GetCleanAppInfos().First();
             Assert.Equal("BL", clean.packageName);
             Assert.Equal(3000, clean.AppUsageSize);
 
             m_Manager.DeleteApp();
-            Assert.False(Env.HasApp("BL"));
+            Assert.False(Env.HasApp("BL") || Env.HasApp("BL2"));
             Assert.True(Env.HasApp("com.syme.notes"));
-            Assert.Contains("\"delStatus\":\"1\",\"packageName\":\"BL\",\"phoneFac\":\"SymePhone\"", Uploads("GET /store/blackup").Last());
+            string upload = Uploads("GET /store/blackup").Last();
+            Assert.Contains("\"delStatus\":\"1\",\"packageName\":\"BL\",\"phoneFac\":\"SymePhone\"", upload);
+            Assert.Contains("\"packageName\":\"BL2\"", upload);
             Assert.Contains("GET /store/blacklist.json?userId=42", Env.Requests());
 
             m_Manager.DeleteApp("com.syme.none");
             m_Manager.UpAppInfo();
             Assert.Contains("\"delStatus\":\"0\",\"packageName\":\"com.syme.none\"", Uploads("GET /store/blackup").Last());
+            Assert.DoesNotContain("\"packageName\":\"BL\"", Uploads("GET /store/blackup").Last());
         }
 
         [Fact]
@@ -117,6 +149,7 @@ namespace SymeVel.Tests
             long sd = (long)Env.Phone()["sd_rom"], free = sd - (long)Env.Phone()["use_sd_rom"];
             Assert.Equal(Utilitier.GetStorageSize(free), m_Manager.GetPhoneSize());
             Assert.Equal(Math.Round((double)free / sd, 4) * 100, m_Manager.RemainingSpacePercentage());
+            WithPhone(phone => phone["sd_rom"] = 0, () => Assert.Equal(0, m_Manager.RemainingSpacePercentage()));
 
             m_Manager.ScanExistenceBlackList();
             Assert.True(m_Manager.SaveScanPhoneInfo(new ScanPhoneInfo { SerialNum = Env.Serial, Brand = "SymePhone", Imei = "860000000000001", Step = "2" }));
