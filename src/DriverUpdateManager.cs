@@ -123,24 +123,24 @@ namespace SymeVel
             DataSet ds;
             return CheckDriverHasUpdate(out ds);
         }
-        private CloseHttpRequest h;
+        private CloseHttpRequest m_CloseHttp;
         public event CloseHttpRequest CloseHttp
         {
             add
             {
-                h = (CloseHttpRequest)Delegate.Combine(h, value); ;
+                m_CloseHttp += value;
             }
             remove
             {
-                h = (CloseHttpRequest)Delegate.Remove(h, value); ;
+                m_CloseHttp -= value;
             }
         }
 
         public void CancelHttp()
         {
-            if (h != null)
+            if (m_CloseHttp != null)
             {
-                h();
+                m_CloseHttp();
             }
             if (m_StartDwonLoad != null)
             {
@@ -204,7 +204,7 @@ namespace SymeVel
                     String path = string.Format("{0}\\{1}", m_MainPath, temp.SavePath);
                     HttpDownLoad Http = new HttpDownLoad(temp.DownURL, path, fileName);
                     Http.ProgressChangedWork = ProgressChangedHandler;
-                    Http.SetClose(h);
+                    Http.SetClose(m_CloseHttp);
                     Http.DownloadFile();
                     fileName = Http.FileName;
                     path = string.Format("{0}\\{1}",path,fileName);
