@@ -51,7 +51,7 @@ namespace SymeVel.DownLoad
                 {
                     return dal.UpdatePhone(tran, entity.PhoneID, entity.PhoneDeviceDriverID, entity.Brand, entity.PhoneUA, entity.Manufacturer, entity.Product, string.Empty, 0f, 0f, 0f, 0f, 0, 0, string.Empty);
                 }
-                return dal.UpdatePhone(tran, entity.PhoneID, entity.PhoneDeviceDriverID, entity.Brand, entity.PhoneUA, entity.Manufacturer, entity.Product, skin.ImgDownLoadUrl, (float)skin.SkinWidth, (float)skin.SkinHeight, (float)skin.ScreenWidth, (float)skin.ScreenHeight, skin.X, skin.Y, skin.ImgPath);
+                return dal.UpdatePhone(tran, entity.PhoneID, entity.PhoneDeviceDriverID, entity.Brand, entity.PhoneUA, entity.Manufacturer, entity.Product, skin.ImgDownLoadUrl, skin.SkinWidth, skin.SkinHeight, skin.ScreenWidth, skin.ScreenHeight, skin.X, skin.Y, skin.ImgPath);
 
             }
             else
@@ -60,7 +60,7 @@ namespace SymeVel.DownLoad
                 {
                     return dal.InsertPhone(tran, entity.PhoneID, entity.PhoneDeviceDriverID, entity.Brand, entity.PhoneUA, entity.VendorID, entity.ProductID, entity.Manufacturer, entity.Product, string.Empty, 0f, 0f, 0f, 0f, 0, 0, string.Empty);
                 }
-                return dal.InsertPhone(tran, entity.PhoneID, entity.PhoneDeviceDriverID, entity.Brand, entity.PhoneUA, entity.VendorID, entity.ProductID, entity.Manufacturer, entity.Product, skin.ImgDownLoadUrl, (float)skin.SkinWidth, (float)skin.SkinHeight, (float)skin.ScreenWidth, (float)skin.ScreenHeight, skin.X, skin.Y, skin.ImgPath);
+                return dal.InsertPhone(tran, entity.PhoneID, entity.PhoneDeviceDriverID, entity.Brand, entity.PhoneUA, entity.VendorID, entity.ProductID, entity.Manufacturer, entity.Product, skin.ImgDownLoadUrl, skin.SkinWidth, skin.SkinHeight, skin.ScreenWidth, skin.ScreenHeight, skin.X, skin.Y, skin.ImgPath);
             }
         }
 
